@@ -458,6 +458,63 @@ namespace CitizenContact
         }
 
         /// <summary>
+        /// Keeps them walking to where the player is now, giving the goal again when it was lost or
+        /// no longer leads there.
+        /// </summary>
+        private static void KeepGoing(Visit v, Player player)
+        {
+            NewGameLocation there = player.currentGameLocation;
+            NewAIController ai = v.Who.ai;
+            if (there == null || ai == null)
+            {
+                return;
+            }
+
+            // The AI ends a goal by itself now and then. It is counted and given again.
+            if (v.Goal != null && !HasGoal(ai, v.Goal))
+            {
+                v.Goal = null;
+                v.Lost++;
+                if (Plugin.Cfg.DebugLogging.Value)
+                {
+                    Plugin.Log.LogInfo(
+                        $"[approach] {v.Who.GetCitizenName()} lost the way ({v.Lost} times), sending again");
+                }
+            }
+
+            if (v.Goal != null)
+            {
+                // Kept while it leads to where the player is, or while the player only passes
+                // through the building it leads to.
+                if (v.SentTo == there.Pointer || (IsTransient(there) && KeyOf(there) == v.SentKey))
+                {
+                    return;
+                }
+
+                DropGoal(v);
+            }
+
+            try
+            {
+                NewAIGoal goal = ai.CreateNewGoal(Preset(), there, player, v.Priority);
+                if (v.Run)
+                {
+                    ForceRun(goal);
+                }
+
+                v.Goal = goal;
+                v.SentTo = there.Pointer;
+                v.SentKey = KeyOf(there);
+                Plugin.Log.LogInfo($"[approach] {v.Who.GetCitizenName()} is heading for {there.name} ({v.Label})");
+            }
+            catch (Exception e)
+            {
+                // Tried again on a later tick.
+                Plugin.Log.LogWarning($"[approach] {v.Who.GetCitizenName()} could not set off: {e.Message}");
+            }
+        }
+
+        /// <summary>
         /// Whether they are in the player's building, within reach on the level and close in height.
         /// </summary>
         private static bool Reached(Human who, Player player, float reach)
