@@ -7,7 +7,7 @@ using UnityEngine;
 
 using SOD.Common.Helpers;
 using SOD.Common.Helpers.DialogObjects;
-using SOD.Common.Lib;
+using static SOD.Common.Lib;
 
 using Il2CppInterop.Runtime;
 
@@ -213,6 +213,15 @@ public static partial class Phone
                 where = place.Name;
                 return there;
             }
+        return null;
+    }
+
+    /// <summary>A free phone where the caller is now, else at their home; never the one being called.</summary>
+    private static Telephone CallerPhone(Human caller, Telephone to)
+    {
+        foreach (var place in new[] { caller.currentGameLocation, caller.home })
+            if (FreePhoneAt(place) is { } phone && phone.Pointer != to.Pointer)
+                return phone;
         return null;
     }
 
