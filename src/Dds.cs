@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using SOD.Common.Lib;
+using static SOD.Common.Lib;
 
 namespace CitizenContact;
 
