@@ -317,8 +317,8 @@ public class Telephone : Il2CppObjectBase
     public int number;
     public List<TelephoneController.PhoneCall> activeCall = new();
 
-    /// <summary>Someone lifts the receiver and answers the call ringing here; a call that
-    /// starts a script runs its dialog.</summary>
+    /// <summary>Someone lifts the receiver and answers the call ringing here; when it is the
+    /// player and the call starts a script, its dialog runs.</summary>
     public void PickUp(Human who)
     {
         TelephoneController.PhoneCall call =
@@ -326,7 +326,8 @@ public class Telephone : Il2CppObjectBase
         if (call == null) return;
         call.recevierNS = who;
         call.state = TelephoneController.CallState.talking;
-        if (who.isPlayer) Player.Instance.activeCall = call;
+        if (!who.isPlayer) return;
+        Player.Instance.activeCall = call;
         if (call.source.callType == TelephoneController.CallType.startScript)
             DialogController.Instance.ExecuteDialog(new EvidenceWitness.DialogOption { preset = call.source.dialog });
     }
