@@ -72,7 +72,6 @@ public class DDSSaveClasses
 {
     public class DDSBlockSave
     {
-        public string id, name;
     }
 
     public class DDSBlockCondition
@@ -82,7 +81,6 @@ public class DDSSaveClasses
 
     public class DDSMessageSave
     {
-        public string id, name;
         public List<DDSBlockCondition> blocks = new();
     }
 
@@ -93,7 +91,7 @@ public class DDSSaveClasses
 
     public class DDSTreeSave
     {
-        public string id, name, startingMessage;
+        public string startingMessage;
         public List<DDSMessageSettings> messages = new();
         public Dictionary<string, DDSMessageSettings> messageRef;
     }

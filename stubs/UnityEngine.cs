@@ -13,7 +13,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         DontUnloadUnusedAsset = 32,
     }
 
