@@ -270,7 +270,8 @@ public static partial class Phone
         }
 
         // Set before Answer runs, so Tick never fires OnAnswered a second time, even if Answer
-        // throws.
+        // throws. If Tick has already counted the call as answered, OnAnswered is not fired again.
+        bool seen = pending.Answered;
         pending.Answered = true;
         string said;
         try
@@ -284,7 +285,7 @@ public static partial class Phone
         }
         SetAnswer(string.IsNullOrWhiteSpace(said) ? "Sorry, wrong number." : said);
         Plugin.Log.LogInfo($"[phone] you picked up at {pending.Where} ({pending.Label})");
-        Notify(pending.OnAnswered, pending);
+        if (!seen) Notify(pending.OnAnswered, pending);
     }
 
     private static void SetAnswer(string text)

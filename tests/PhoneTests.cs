@@ -27,6 +27,21 @@ public class PhoneTests
     }
 
     [Fact]
+    public void CallSeenTalkingBeforeTheGreeting_IsAnsweredOnce()
+    {
+        City city = Host.NewGame();
+        int answered = 0;
+        Call call = Phone.Ring(city.Ada, Phone.KnownPlaces(), _ => "Hi", "t", onAnswered: _ => answered++);
+        call.Game.recevierNS = city.Player;
+        call.Game.state = TelephoneController.CallState.talking;
+        City.Frame();
+        DialogController.Instance.ExecuteDialog(new EvidenceWitness.DialogOption { preset = call.Game.source.dialog });
+
+        Assert.Equal("Hi", DialogController.Instance.lastResponse);
+        Assert.Equal(1, answered);
+    }
+
+    [Fact]
     public void UnansweredCall_IsHungUpOnceAfterTheRingTime()
     {
         City city = Host.NewGame();
