@@ -169,7 +169,7 @@ public static partial class Phone
         if (player == null) return places;
 
         if (player.home != null) places.Add(new PhonePlace(player.home, "home"));
-        foreach (var home in RentedRooms(player)) places.Add(new PhonePlace(home, "hotel room"));
+        foreach (var room in RentedRooms(player)) places.Add(new PhonePlace(room, "hotel room"));
         return places;
     }
 
@@ -177,9 +177,9 @@ public static partial class Phone
     {
         if (location?.telephones == null) return null;
         // A phone counts as free when it has a positive number and no active calls.
-        foreach (var number in location.telephones)
-            if (number != null && number.number > 0 && (number.activeCall == null || number.activeCall.Count == 0))
-                return number;
+        foreach (var phone in location.telephones)
+            if (phone != null && phone.number > 0 && (phone.activeCall == null || phone.activeCall.Count == 0))
+                return phone;
         return null;
     }
 
@@ -397,10 +397,10 @@ public static partial class Phone
         {
             try
             {
-                var preset = dialog?.preset?.name;
+                var presetName = dialog?.preset?.name;
                 // The greeting is recognised by its preset name.
-                if (preset == null || Phone._greeting?.Preset == null ||
-                    preset != Phone._greeting.Preset.name) return;
+                if (presetName == null || Phone._greeting?.Preset == null ||
+                    presetName != Phone._greeting.Preset.name) return;
                 forceSuccess = DialogController.ForceSuccess.success;
                 Phone.OnGreeting();
             }
