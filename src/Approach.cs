@@ -57,7 +57,7 @@ namespace CitizenContact
 
         internal string Opening = "";
         internal bool Talk = true;
-        internal float Reach = 3f;
+        internal float Reach = Approach.ReachRadius;
         /// <summary>
         /// For these three, -1 means nothing is scheduled. Every check tests for &gt;= 0 before
         /// comparing with the clock.
@@ -93,7 +93,7 @@ namespace CitizenContact
         /// <summary>
         /// How close to the player counts as arrived when nothing was asked for, in metres.
         /// </summary>
-        private const float ReachRadius = 3f;
+        internal const float ReachRadius = 3f;
 
         /// <summary>
         /// How far apart in height someone may be and still count as having drawn level.
